@@ -1,0 +1,26 @@
+// Stand-in das funções genéricas do integrador NFS-e (Funcoes.FunGenericas), que não estão aqui:
+// os complementos do configurador vêm do appSettings do programa em execução, chave "<cnpj>.<chave>".
+using System;
+using System.Configuration;
+
+namespace Funcoes
+{
+    public static class FunGenericas
+    {
+        public static string BuscaComplementosConfigurador(string cnpj, string chave)
+        {
+            return ConfigurationManager.AppSettings[cnpj + "." + chave] ?? "";
+        }
+
+        public static bool CarregaParamNumeroNotaPrefeitura(string cnpj)
+        {
+            return BuscaComplementosConfigurador(cnpj, "NumeroNotaPrefeitura").Equals("sim");
+        }
+
+        //número da nota no integrador: ano corrente + número da prefeitura com 11 dígitos
+        public static string retornaNumeroNfse(string numero)
+        {
+            return DateTime.Now.Year + numero.Trim().PadLeft(11, '0');
+        }
+    }
+}
