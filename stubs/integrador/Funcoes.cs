@@ -9,7 +9,9 @@ namespace Funcoes
     {
         public static string BuscaComplementosConfigurador(string cnpj, string chave)
         {
-            return ConfigurationManager.AppSettings[cnpj + "." + chave] ?? "";
+            //lê o arquivo de configuração: no Mono, o primeiro cliente SOAP troca o ConfigurationManager.AppSettings por um vazio
+            KeyValueConfigurationElement complemento = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[cnpj + "." + chave];
+            return complemento == null ? "" : complemento.Value;
         }
 
         public static bool CarregaParamNumeroNotaPrefeitura(string cnpj)
