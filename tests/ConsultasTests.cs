@@ -65,7 +65,7 @@ namespace tests
             plugin.Versao(ref versao);
             plugin.RetornaURLs(ref producao, ref homologacao);
             Assert.Equal("1", versao);
-            Assert.Equal("http://nfse.cidade.uf.gov.br/webrun/webservicesNFEServices.jws?wsdl", producao);
+            Assert.Equal("http://nfse.cidade.uf.gov.br/webrun/webservices/NFEServices.jws?wsdl", producao);
             Assert.Equal("http://homologacao.nfse.cidade.uf.gov.br/webrun/webservices/NFEServices.jws?wsdl", homologacao);
         }
 

@@ -32,7 +32,7 @@ namespace plugins
 
         public void RetornaURLs(ref string producao, ref string homologacao)
         {
-            producao = "http://nfse.cidade.uf.gov.br/webrun/webservicesNFEServices.jws?wsdl";
+            producao = "http://nfse.cidade.uf.gov.br/webrun/webservices/NFEServices.jws?wsdl";
             homologacao = "http://homologacao.nfse.cidade.uf.gov.br/webrun/webservices/NFEServices.jws?wsdl";
         }
 
