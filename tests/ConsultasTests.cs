@@ -144,6 +144,9 @@ namespace tests
             //só L158: nota não encontrada
             Assert.Equal("<ListaMensagemRetorno><Codigo>E</Codigo><Mensagem>Nota não encontrada na base de dados da prefeitura</Mensagem><Correcao>Realize nova consulta!</Correcao></ListaMensagemRetorno>",
                 plugin.montaMensagemRetorno("<Resposta><MensagemRetorno><Codigo>L158</Codigo><Mensagem>Nenhuma nota</Mensagem></MensagemRetorno></Resposta>", ""));
+            //resposta do próprio plug-in, com MensagemRetorno dentro da ListaMensagemRetorno
+            Assert.Equal("<ListaMensagemRetorno><Codigo>E10</Codigo><Mensagem>RPS não encontrado</Mensagem><Correcao>Verifique número, série e tipo do RPS</Correcao></ListaMensagemRetorno>",
+                plugin.montaMensagemRetorno(ConsultarNfseRps("ConsultarNfseRpsInexistente.xml"), ""));
         }
     }
 }

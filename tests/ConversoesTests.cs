@@ -39,6 +39,8 @@ namespace tests
         [Fact]
         public void ConverteLoteParaOLayoutDaPrefeitura()
         {
+            Rps().Servico.ResponsavelRetencao = 2;
+            Rps().Servico.ResponsavelRetencaoSpecified = true;
             EnviarLoteRpsEnvio envio = plugin.ConverteEnviarLoteRpsResposta(lote);
             tcInfDeclaracaoPrestacaoServico dec = envio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
             Assert.Equal("Declaracao_000103", dec.Id);
@@ -58,6 +60,7 @@ namespace tests
             Assert.Contains("<Rps>\n        <InfDeclaracaoPrestacaoServico Id=\"Declaracao_000103\">", xml.ToString().Replace("\r", ""));
             Assert.Contains("<Cnpj>11222333000181</Cnpj>", xml.ToString());
             Assert.Contains("<Cpf>12345678909</Cpf>", xml.ToString());
+            Assert.Contains("<ResponsavelRetencao>2</ResponsavelRetencao>", xml.ToString());
             Assert.DoesNotContain("DescontoIncondicionado", xml.ToString());
         }
 
@@ -125,6 +128,9 @@ namespace tests
             Assert.Equal("A", rpsLote.IdentificacaoRps.Serie);
             Assert.Equal(2, rpsLote.IdentificacaoRps.Tipo);
             Assert.Equal(ItemChoiceType.Cpf, rpsLote.Prestador.CpfCnpj.ItemElementName);
+            //sem o tipo no protocolo, consulta o RPS tipo 1
+            consultaLote.ConsultarLoteRpsEnvio.Protocolo = "102.A";
+            Assert.Equal(1, plugin.ConverteConsultarNfseRpsLoteEnvio(consultaLote).IdentificacaoRps.Tipo);
 
             ConsultarNfseRpsEnvio rps = plugin.ConverteConsultarNfseRpsEnvio(Xml.Arquivo<nfsetipos.BeltaroConsultarNfseRpsEnvio>("ConsultarNfseRps.xml"));
             Assert.Equal("101", rps.IdentificacaoRps.Numero);
@@ -155,12 +161,20 @@ namespace tests
             Assert.Equal(nfsetipos.ItemChoiceType.Cpf, dec.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName);
             Assert.Equal(1058, dec.Tomador.Endereco.CodigoPais);
 
-            nfsetipos.ConsultarLoteRpsResposta lote = plugin.ConverteConsultarLoteRpsResposta(Le<ConsultarLoteRpsResposta>("<ConsultarLoteRpsResposta" + Abrasf + "><Situacao>4</Situacao><ListaNfse>" + CompNfse + "</ListaNfse></ConsultarLoteRpsResposta>"));
+            //endereços sem CodigoPais e Cep (opcionais no layout)
+            string outra = CompNfse.Replace("<CodigoPais>1058</CodigoPais>", "").Replace("<Cep>45820000</Cep></Endereco></Tomador>", "</Endereco></Tomador>").Replace(">15<", ">16<");
+            nota = ((nfsetipos.tcCompNfse)plugin.ConverteConsultarNfseRpsResposta(Le<GerarNfseResposta>("<GerarNfseResposta" + Abrasf + ">" + outra + "</GerarNfseResposta>")).Item).Nfse.InfNfse;
+            Assert.Equal(0, nota.EnderecoPrestadorServico.CodigoPais);
+            Assert.Null(nota.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Tomador.Endereco.Cep);
+
+            nfsetipos.ConsultarLoteRpsResposta lote = plugin.ConverteConsultarLoteRpsResposta(Le<ConsultarLoteRpsResposta>("<ConsultarLoteRpsResposta" + Abrasf + "><Situacao>4</Situacao><ListaNfse>" + CompNfse + outra + "</ListaNfse></ConsultarLoteRpsResposta>"));
             Assert.Equal(4, lote.Situacao);
             Assert.Equal("15", ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse[0].Nfse.InfNfse.Numero);
+            Assert.Equal("16", ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse[1].Nfse.InfNfse.Numero);
 
-            nfsetipos.ConsultarNfseFaixaResposta faixa = plugin.ConverteConsultarNfseResposta(Le<ConsultarNfseFaixaResposta>("<ConsultarNfseFaixaResposta" + Abrasf + "><ListaNfse>" + CompNfse + "</ListaNfse></ConsultarNfseFaixaResposta>"));
+            nfsetipos.ConsultarNfseFaixaResposta faixa = plugin.ConverteConsultarNfseResposta(Le<ConsultarNfseFaixaResposta>("<ConsultarNfseFaixaResposta" + Abrasf + "><ListaNfse>" + CompNfse + outra + "</ListaNfse></ConsultarNfseFaixaResposta>"));
             Assert.Equal("A1B2C3D4E", ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)faixa.Item).CompNfse[0].Nfse.InfNfse.CodigoVerificacao);
+            Assert.Equal("16", ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)faixa.Item).CompNfse[1].Nfse.InfNfse.Numero);
         }
 
         [Fact]
@@ -200,6 +214,8 @@ namespace tests
             Assert.Contains("<MensagemRetorno><Codigo>E97</Codigo><Mensagem>Serviço indisponível no momento.</Mensagem>", plugin.ConverteCancelarNfseRespostaOrig("Serviço indisponível no momento.", pedido));
             Assert.Contains("<MensagemRetorno><Codigo>E79</Codigo><Mensagem>Nota já cancelada</Mensagem><Correcao>Consulte a nota</Correcao></MensagemRetorno>", plugin.ConverteCancelarNfseRespostaOrig("<CancelarNfseResposta" + Abrasf + ">" + Mensagens + "</CancelarNfseResposta>", pedido));
             Assert.Contains("<MensagemRetorno><Codigo>E</Codigo>", plugin.ConverteCancelarNfseRespostaOrig("Erro interno", pedido));
+            //mensagem da prefeitura sem Correcao (opcional no layout)
+            Assert.Contains("<MensagemRetorno><Codigo>E79</Codigo><Mensagem>Nota já cancelada</Mensagem><Correcao></Correcao></MensagemRetorno>", plugin.ConverteCancelarNfseRespostaOrig("<CancelarNfseResposta" + Abrasf + ">" + Mensagens.Replace("<Correcao>Consulte a nota</Correcao>", "") + "</CancelarNfseResposta>", pedido));
             string confirmado = plugin.ConverteCancelarNfseRespostaOrig("<CancelarNfseResponse><CancelarNfseResult>" + SecurityElement.Escape(Cancelamento) + "</CancelarNfseResult></CancelarNfseResponse>", pedido);
             Assert.Contains("<InfPedidoCancelamento><IdentificacaoNfse><Numero>15</Numero><CpfCnpj><Cnpj>11222333000181</Cnpj></CpfCnpj><InscricaoMunicipal>12345</InscricaoMunicipal><CodigoMunicipio>2910727</CodigoMunicipio></IdentificacaoNfse>" +
                 "<CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>2026-12-10T10:30:00</DataHora>", confirmado);

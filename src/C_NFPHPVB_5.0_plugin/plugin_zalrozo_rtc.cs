@@ -260,9 +260,9 @@ namespace plugins
             doc_LMR.LoadXml(resposta);
             XmlNodeList Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("Resultado", "*");
             if (Nifconsultarnfseresposta == null || Nifconsultarnfseresposta.Count == 0)
-                Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("ListaMensagemRetorno", "*");
-            if (Nifconsultarnfseresposta == null || Nifconsultarnfseresposta.Count == 0)
                 Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("MensagemRetorno", "*");
+            if (Nifconsultarnfseresposta == null || Nifconsultarnfseresposta.Count == 0)
+                Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("ListaMensagemRetorno", "*");
             String cod = "";
             String msg = "";
             String correcao = "";
@@ -380,6 +380,7 @@ namespace plugins
             dDadosServico.cClassTrib = iInfDeclaracao.IBSCBS.valores.trib.gIBSCBS.cClassTrib;
             dDadosServico.cIndOp = iInfDeclaracao.IBSCBS.cIndOp;
             dDadosServico.IssRetido = iDadosServico.IssRetido;
+            dDadosServico.ResponsavelRetencaoSpecified = iDadosServico.ResponsavelRetencaoSpecified;
             dDadosServico.ResponsavelRetencao = iDadosServico.ResponsavelRetencao;
             dDadosServico.ItemListaServico = iDadosServico.ItemListaServico;
             dDadosServico.CodigoCnaeSpecified = iDadosServico.CodigoCnaeSpecified;
@@ -684,15 +685,18 @@ namespace plugins
             else if (orig.Item.GetType() == typeof(ConsultarLoteRpsRespostaListaNfse))
             {
                 dest.Item = new nfsetipos.ConsultarLoteRpsRespostaListaNfse();
-                nfsetipos.tcCompNfse[] tC = new nfsetipos.tcCompNfse[1];
-                tC[0] = new nfsetipos.tcCompNfse();
                 nfse_zalrozo_rtc.ConsultarLoteRpsRespostaListaNfse lrs = (ConsultarLoteRpsRespostaListaNfse)orig.Item;
-                tC[0].Nfse = new nfsetipos.tcNfse();
-                tC[0].Nfse.versao = "2.00";
-                tC[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-                nfse_zalrozo_rtc.tcInfNfse iInfnfse = lrs.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse dInfnfse = tC[0].Nfse.InfNfse;
-                ConverteNfse(iInfnfse, dInfnfse);
+                nfsetipos.tcCompNfse[] tC = new nfsetipos.tcCompNfse[lrs.CompNfse.Length];
+                for (int i = 0; i < tC.Length; i++)
+                {
+                    tC[i] = new nfsetipos.tcCompNfse();
+                    tC[i].Nfse = new nfsetipos.tcNfse();
+                    tC[i].Nfse.versao = "2.00";
+                    tC[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                    nfse_zalrozo_rtc.tcInfNfse iInfnfse = lrs.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse dInfnfse = tC[i].Nfse.InfNfse;
+                    ConverteNfse(iInfnfse, dInfnfse);
+                }
                 ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = (nfsetipos.tcCompNfse[])tC;
             }
             return dest;
@@ -728,7 +732,7 @@ namespace plugins
             int Num = Convert.ToInt32(rps[0].Trim());
             dest.IdentificacaoRps.Numero = Num.ToString();
             dest.IdentificacaoRps.Serie = rps[1].Trim();
-            dest.IdentificacaoRps.Tipo = sbyte.Parse(rps[2].Trim());
+            dest.IdentificacaoRps.Tipo = rps.Length > 2 ? sbyte.Parse(rps[2].Trim()) : (sbyte)1;
             return dest;
         }
 
@@ -795,15 +799,18 @@ namespace plugins
             {
                 nfsecomum.Log.WriteLine("LM00");
                 dest.Item = new nfsetipos.ConsultarNfseFaixaRespostaListaNfse();
-                nfsetipos.tcCompNfse[] tC = new nfsetipos.tcCompNfse[1];
-                tC[0] = new nfsetipos.tcCompNfse();
                 nfse_zalrozo_rtc.ConsultarNfseFaixaRespostaListaNfse lrs = (ConsultarNfseFaixaRespostaListaNfse)orig.Item;
-                tC[0].Nfse = new nfsetipos.tcNfse();
-                tC[0].Nfse.versao = "2.00";
-                tC[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-                nfse_zalrozo_rtc.tcInfNfse iInfnfse = lrs.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse dInfnfse = tC[0].Nfse.InfNfse;
-                ConverteNfse(iInfnfse, dInfnfse);
+                nfsetipos.tcCompNfse[] tC = new nfsetipos.tcCompNfse[lrs.CompNfse.Length];
+                for (int i = 0; i < tC.Length; i++)
+                {
+                    tC[i] = new nfsetipos.tcCompNfse();
+                    tC[i].Nfse = new nfsetipos.tcNfse();
+                    tC[i].Nfse.versao = "2.00";
+                    tC[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                    nfse_zalrozo_rtc.tcInfNfse iInfnfse = lrs.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse dInfnfse = tC[i].Nfse.InfNfse;
+                    ConverteNfse(iInfnfse, dInfnfse);
+                }
                 ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = (nfsetipos.tcCompNfse[])tC;
             }
             return dest;
@@ -864,7 +871,7 @@ namespace plugins
                 docCorrecao = docResp.GetElementsByTagName("Correcao", "*");
                 if (docCodigo != null && docCodigo.Count > 0)
                 {
-                    resposta = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?><CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>" + docCodigo[0].InnerText + "</Codigo><Mensagem>" + docMensagem[0].InnerText + "</Mensagem><Correcao>" + docCorrecao[0].InnerText + "</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>";
+                    resposta = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?><CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>" + docCodigo[0].InnerText + "</Codigo><Mensagem>" + docMensagem[0].InnerText + "</Mensagem><Correcao>" + (docCorrecao.Count > 0 ? docCorrecao[0].InnerText : "") + "</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>";
                 }
                 else
                 {
@@ -1017,7 +1024,7 @@ namespace plugins
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipioSpecified = nfseOrig.PrestadorServico.Endereco.CodigoMunicipioSpecified;
                 nfseDest.EnderecoPrestadorServico.CodigoMunicipio = nfseOrig.PrestadorServico.Endereco.CodigoMunicipio;
                 nfseDest.EnderecoPrestadorServico.Uf = nfseOrig.PrestadorServico.Endereco.Uf;
-                nfseDest.EnderecoPrestadorServico.CodigoPais = Int32.Parse(nfseOrig.PrestadorServico.Endereco.CodigoPais);
+                nfseDest.EnderecoPrestadorServico.CodigoPais = Convert.ToInt32(nfseOrig.PrestadorServico.Endereco.CodigoPais);
                 nfseDest.EnderecoPrestadorServico.Cep = nfseOrig.PrestadorServico.Endereco.Cep;
             }
             if (nfseOrig.OrgaoGerador != null)
@@ -1117,8 +1124,8 @@ namespace plugins
                     dInfDeclaracao.Tomador.Endereco.CodigoMunicipioSpecified = iInfDeclaracao.Tomador.Endereco.CodigoMunicipioSpecified;
                     dInfDeclaracao.Tomador.Endereco.CodigoMunicipio = iInfDeclaracao.Tomador.Endereco.CodigoMunicipio;
                     dInfDeclaracao.Tomador.Endereco.Uf = iInfDeclaracao.Tomador.Endereco.Uf;
-                    dInfDeclaracao.Tomador.Endereco.CodigoPais = Int32.Parse(iInfDeclaracao.Tomador.Endereco.CodigoPais);
-                    dInfDeclaracao.Tomador.Endereco.Cep = iInfDeclaracao.Tomador.Endereco.Cep.ToString();
+                    dInfDeclaracao.Tomador.Endereco.CodigoPais = Convert.ToInt32(iInfDeclaracao.Tomador.Endereco.CodigoPais);
+                    dInfDeclaracao.Tomador.Endereco.Cep = iInfDeclaracao.Tomador.Endereco.Cep;
                 }
                 if (iInfDeclaracao.Tomador.Contato != null)
                 {

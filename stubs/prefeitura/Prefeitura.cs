@@ -34,7 +34,18 @@ namespace prefeitura
                 {
                     HttpListenerContext contexto = listener.GetContext();
                     string envelope = new StreamReader(contexto.Request.InputStream).ReadToEnd();
-                    byte[] bytes = Encoding.UTF8.GetBytes(ConsultarNfsePorRps(envelope, notas));
+                    string resposta;
+                    try
+                    {
+                        resposta = ConsultarNfsePorRps(envelope, notas);
+                    }
+                    catch (Exception ex)
+                    {
+                        //pedido que não é um ConsultarNfsePorRps (ex. GET do navegador): responde erro sem derrubar o serviço
+                        contexto.Response.StatusCode = 500;
+                        resposta = ex.Message;
+                    }
+                    byte[] bytes = Encoding.UTF8.GetBytes(resposta);
                     contexto.Response.ContentType = "text/xml; charset=utf-8";
                     contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     contexto.Response.Close();
