@@ -126,7 +126,7 @@ namespace plugins
             )
         {
             nfsecomum.Log.WriteLine("plugin_zalrozo_rtc BeltaroConsultarNfseRps " + plugin_zalrozo_rtc.VERSAO);
-            String ConsultarPorRps = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, "usaSOAP");
+            String usaSOAP = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, "usaSOAP");
             ConsultarNfseRpsEnvio envioConvertido = ConverteConsultarNfseRpsEnvio(envio);
             Stream s = new MemoryStream(512000);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(ConsultarNfseRpsEnvio));
@@ -141,7 +141,7 @@ namespace plugins
             doc.LoadXml(tmp);
 
             String result = "";
-            if (ConsultarPorRps.Equals("sim"))
+            if (usaSOAP.Equals("sim"))
             {
                 tmp = tmp.Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "");
                 result = Transmite(url, certificado, "ConsultarNfsePorRps", tmp, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item);
@@ -258,17 +258,17 @@ namespace plugins
             //Encontra o Código da Mensagem
             XmlDocument doc_LMR = new XmlDocument();
             doc_LMR.LoadXml(resposta);
-            XmlNodeList Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("Resultado", "*");
-            if (Nifconsultarnfseresposta == null || Nifconsultarnfseresposta.Count == 0)
-                Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("MensagemRetorno", "*");
-            if (Nifconsultarnfseresposta == null || Nifconsultarnfseresposta.Count == 0)
-                Nifconsultarnfseresposta = doc_LMR.GetElementsByTagName("ListaMensagemRetorno", "*");
+            XmlNodeList listaMensagens = doc_LMR.GetElementsByTagName("Resultado", "*");
+            if (listaMensagens == null || listaMensagens.Count == 0)
+                listaMensagens = doc_LMR.GetElementsByTagName("MensagemRetorno", "*");
+            if (listaMensagens == null || listaMensagens.Count == 0)
+                listaMensagens = doc_LMR.GetElementsByTagName("ListaMensagemRetorno", "*");
             String cod = "";
             String msg = "";
             String correcao = "";
             String respostaConvertida = "";
 
-            foreach (XmlNode node in Nifconsultarnfseresposta)
+            foreach (XmlNode node in listaMensagens)
             {
                 cod = (node.ChildNodes.Item(0) != null) ? node.ChildNodes.Item(0).InnerText : "";
                 msg = (node.ChildNodes.Item(1) != null) ? node.ChildNodes.Item(1).InnerText : "";
@@ -472,20 +472,20 @@ namespace plugins
             dInfRps.Status = iInfRps.Status;
             dInfRps.RpsSubstituido = null;
             dInfDeclaracao.Id = "Declaracao_" + iInfRps.Id;
-            String valorlEltr = Funcoes.FunGenericas.BuscaComplementosConfigurador(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "EnviarRETEunapolis");
-            int tempValorlEltr = 0;
+            String regimeEspecial = Funcoes.FunGenericas.BuscaComplementosConfigurador(orig.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "EnviarRETEunapolis");
+            int valorRegimeEspecial = 0;
             try
             {
-                tempValorlEltr = int.Parse(valorlEltr);
+                valorRegimeEspecial = int.Parse(regimeEspecial);
             }
             catch
             {
                 nfsecomum.Log.WriteLine("Erro: EnviarRETEunapolis deve ser apenas números de 1 a 15 para atender a cidade de Eunápolis");
             }
-            if (tempValorlEltr > 0)
+            if (valorRegimeEspecial > 0)
             {
                 dInfDeclaracao.RegimeEspecialTributacaoSpecified = true;
-                dInfDeclaracao.RegimeEspecialTributacao = Convert.ToSByte(valorlEltr);
+                dInfDeclaracao.RegimeEspecialTributacao = Convert.ToSByte(regimeEspecial);
             }
             else
             {
@@ -899,43 +899,43 @@ namespace plugins
             //Caso seja o retorno do cancelamento
             if (orig.Item.GetType() == typeof(tcRetCancelamento))
             {
-                tcRetCancelamento retNfcor = (tcRetCancelamento)orig.Item;
-                if (retNfcor.NfseCancelamento == null)
+                tcRetCancelamento retCancelamento = (tcRetCancelamento)orig.Item;
+                if (retCancelamento.NfseCancelamento == null)
                     return dest;
-                nfsetipos.RetCancelamento dRetNfse = new nfsetipos.RetCancelamento();
-                dRetNfse.NfseCancelamento = new nfsetipos.tcCancelamentoNfse[1];
-                dRetNfse.NfseCancelamento[0] = new nfsetipos.tcCancelamentoNfse();
-                dRetNfse.NfseCancelamento[0].versao = "2.00";
-                nfsetipos.tcConfirmacaoCancelamento ConfirmCarta = new nfsetipos.tcConfirmacaoCancelamento();
-                tcCancelamentoNfse nfseCor = retNfcor.NfseCancelamento;
-                tcConfirmacaoCancelamento Confirm = nfseCor.Confirmacao;
-                if (Confirm.Pedido != null && Confirm.Pedido.InfPedidoCancelamento != null)
+                nfsetipos.RetCancelamento dRetCancelamento = new nfsetipos.RetCancelamento();
+                dRetCancelamento.NfseCancelamento = new nfsetipos.tcCancelamentoNfse[1];
+                dRetCancelamento.NfseCancelamento[0] = new nfsetipos.tcCancelamentoNfse();
+                dRetCancelamento.NfseCancelamento[0].versao = "2.00";
+                nfsetipos.tcConfirmacaoCancelamento dConfirmacao = new nfsetipos.tcConfirmacaoCancelamento();
+                tcCancelamentoNfse nfseCancelamento = retCancelamento.NfseCancelamento;
+                tcConfirmacaoCancelamento iConfirmacao = nfseCancelamento.Confirmacao;
+                if (iConfirmacao.Pedido != null && iConfirmacao.Pedido.InfPedidoCancelamento != null)
                 {
-                    ConfirmCarta.Pedido = new nfsetipos.tcPedidoCancelamento();
-                    ConfirmCarta.Pedido.InfPedidoCancelamento = new nfsetipos.tcInfPedidoCancelamento();
-                    nfsetipos.tcInfPedidoCancelamento InfPedCarta = ConfirmCarta.Pedido.InfPedidoCancelamento;
-                    tcInfPedidoCancelamento infPedidoCancelament = Confirm.Pedido.InfPedidoCancelamento;
-                    InfPedCarta.Id = infPedidoCancelament.Id;
-                    InfPedCarta.CodigoCancelamento = infPedidoCancelament.CodigoCancelamento;
-                    InfPedCarta.CodigoCancelamentoSpecified = true;
-                    if (infPedidoCancelament.IdentificacaoNfse != null)
+                    dConfirmacao.Pedido = new nfsetipos.tcPedidoCancelamento();
+                    dConfirmacao.Pedido.InfPedidoCancelamento = new nfsetipos.tcInfPedidoCancelamento();
+                    nfsetipos.tcInfPedidoCancelamento dInfPedido = dConfirmacao.Pedido.InfPedidoCancelamento;
+                    tcInfPedidoCancelamento iInfPedido = iConfirmacao.Pedido.InfPedidoCancelamento;
+                    dInfPedido.Id = iInfPedido.Id;
+                    dInfPedido.CodigoCancelamento = iInfPedido.CodigoCancelamento;
+                    dInfPedido.CodigoCancelamentoSpecified = true;
+                    if (iInfPedido.IdentificacaoNfse != null)
                     {
-                        nfse_zalrozo_rtc.tcIdentificacaoNfse iIdentNfse = infPedidoCancelament.IdentificacaoNfse;
-                        InfPedCarta.IdentificacaoNfse = new nfsetipos.tcIdentificacaoNfse();
+                        nfse_zalrozo_rtc.tcIdentificacaoNfse iIdentNfse = iInfPedido.IdentificacaoNfse;
+                        dInfPedido.IdentificacaoNfse = new nfsetipos.tcIdentificacaoNfse();
                         if (iIdentNfse.CpfCnpj != null)
                         {
-                            InfPedCarta.IdentificacaoNfse.CpfCnpj = new nfsetipos.tcCpfCnpj();
-                            InfPedCarta.IdentificacaoNfse.CpfCnpj.ItemElementName = nfsetipos.ItemChoiceType.Cnpj;
-                            InfPedCarta.IdentificacaoNfse.CpfCnpj.Item = iIdentNfse.CpfCnpj.Item;
+                            dInfPedido.IdentificacaoNfse.CpfCnpj = new nfsetipos.tcCpfCnpj();
+                            dInfPedido.IdentificacaoNfse.CpfCnpj.ItemElementName = nfsetipos.ItemChoiceType.Cnpj;
+                            dInfPedido.IdentificacaoNfse.CpfCnpj.Item = iIdentNfse.CpfCnpj.Item;
                         }
-                        InfPedCarta.IdentificacaoNfse.InscricaoMunicipal = iIdentNfse.InscricaoMunicipal;
-                        InfPedCarta.IdentificacaoNfse.CodigoMunicipio = iIdentNfse.CodigoMunicipio;
-                        InfPedCarta.IdentificacaoNfse.Numero = iIdentNfse.Numero;
+                        dInfPedido.IdentificacaoNfse.InscricaoMunicipal = iIdentNfse.InscricaoMunicipal;
+                        dInfPedido.IdentificacaoNfse.CodigoMunicipio = iIdentNfse.CodigoMunicipio;
+                        dInfPedido.IdentificacaoNfse.Numero = iIdentNfse.Numero;
                     }
                 }
-                ConfirmCarta.DataHora = Confirm.DataHora;
-                dRetNfse.NfseCancelamento[0].Confirmacao = ConfirmCarta;
-                dest.Item = (nfsetipos.RetCancelamento)dRetNfse;
+                dConfirmacao.DataHora = iConfirmacao.DataHora;
+                dRetCancelamento.NfseCancelamento[0].Confirmacao = dConfirmacao;
+                dest.Item = (nfsetipos.RetCancelamento)dRetCancelamento;
             }
             return dest;
         }
