@@ -188,7 +188,6 @@ namespace plugins
                 }
                 else if (listaErros != null && listaErros.Count > 0)
                 {
-                    result = "";
                     ConverteListaMensagemRetorno(listaErros, out result);
                     resposta = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?><ConsultarNfseRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno>" + result + "</ListaMensagemRetorno></ConsultarNfseRpsResposta>";
                 }          
@@ -351,9 +350,9 @@ namespace plugins
             dValores.ValorCsllSpecified = iValores.ValorCsllSpecified;
             dValores.OutrasRetencoes = iValores.OutrasRetencoes;
             dValores.OutrasRetencoesSpecified = iValores.OutrasRetencoesSpecified;
-            dValores.ValorIss = decimal.Parse("0");
+            dValores.ValorIss = 0;
             dValores.ValorIssSpecified = iValores.ValorIssSpecified;
-            dValores.Aliquota = decimal.Parse("0");
+            dValores.Aliquota = 0;
             dValores.AliquotaSpecified = iValores.AliquotaSpecified;
             nfsecomum.Log.WriteLine("Incondicionado: " + iValores.DescontoIncondicionado.ToString());
             if (String.IsNullOrEmpty(iValores.DescontoIncondicionado.ToString()) || iValores.DescontoIncondicionado.ToString() == "0" || iValores.DescontoIncondicionado.ToString() == "0.00" || iValores.DescontoIncondicionado.ToString() == "0,00")
@@ -464,8 +463,7 @@ namespace plugins
             nfsetipos.tcDadosServico iDadosServico = iInfDeclaracao.Servico;
             dInfRps.Id = "RPS_" + iInfRps.Id;
             dInfRps.IdentificacaoRps = new tcIdentificacaoRps();
-            int Num = Convert.ToInt32(iInfRps.IdentificacaoRps.Numero.Trim());
-            dInfRps.IdentificacaoRps.Numero = Num.ToString();
+            dInfRps.IdentificacaoRps.Numero = Convert.ToInt32(iInfRps.IdentificacaoRps.Numero.Trim()).ToString();
             dInfRps.IdentificacaoRps.Serie = iInfRps.IdentificacaoRps.Serie;
             dInfRps.IdentificacaoRps.Tipo = iInfRps.IdentificacaoRps.Tipo;
             dInfRps.DataEmissao = iInfRps.DataEmissao;
@@ -512,9 +510,9 @@ namespace plugins
             dValores.ValorCsll = iValores.ValorCsll;
             dValores.OutrasRetencoesSpecified = iValores.OutrasRetencoesSpecified;
             dValores.OutrasRetencoes = iValores.OutrasRetencoes;
-            dValores.ValorIss = decimal.Parse("0");
+            dValores.ValorIss = 0;
             dValores.ValorIssSpecified = false;
-            dValores.Aliquota = decimal.Parse("0");
+            dValores.Aliquota = 0;
             dValores.AliquotaSpecified = false;
 
             //Envia aliquota e valor ISS para SN
@@ -643,7 +641,7 @@ namespace plugins
                 {
                     dest.ItemsElementName[i] = nfsetipos.ItemsChoiceType3.Protocolo;
                     dest.Items[i] = orig.Items[i];
-                    protocolo = ((String)orig.Items[i]);
+                    protocolo = (String)orig.Items[i];
                 }
                 else if (orig.ItemsElementName[i] == ItemsChoiceType3.ListaMensagemRetorno)
                 {
@@ -697,7 +695,7 @@ namespace plugins
                     nfsetipos.tcInfNfse dInfnfse = tC[i].Nfse.InfNfse;
                     ConverteNfse(iInfnfse, dInfnfse);
                 }
-                ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = (nfsetipos.tcCompNfse[])tC;
+                ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = tC;
             }
             return dest;
         }
@@ -729,8 +727,7 @@ namespace plugins
             dest.Prestador.InscricaoMunicipal = orig.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
             dest.IdentificacaoRps = new tcIdentificacaoRps();
             String[] rps = orig.ConsultarLoteRpsEnvio.Protocolo.Split('.');
-            int Num = Convert.ToInt32(rps[0].Trim());
-            dest.IdentificacaoRps.Numero = Num.ToString();
+            dest.IdentificacaoRps.Numero = Convert.ToInt32(rps[0].Trim()).ToString();
             dest.IdentificacaoRps.Serie = rps[1].Trim();
             dest.IdentificacaoRps.Tipo = rps.Length > 2 ? sbyte.Parse(rps[2].Trim()) : (sbyte)1;
             return dest;
@@ -754,7 +751,7 @@ namespace plugins
                 nfse_zalrozo_rtc.tcInfNfse iInfNfse = ((tcCompNfse)orig.Item).Nfse.InfNfse;
                 nfsetipos.tcInfNfse dInfNfse = tCompNfse.Nfse.InfNfse;
                 ConverteNfse(iInfNfse, dInfNfse);
-                dest.Item = (nfsetipos.tcCompNfse)tCompNfse;
+                dest.Item = tCompNfse;
             }
             return dest;
         }
@@ -811,7 +808,7 @@ namespace plugins
                     nfsetipos.tcInfNfse dInfnfse = tC[i].Nfse.InfNfse;
                     ConverteNfse(iInfnfse, dInfnfse);
                 }
-                ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = (nfsetipos.tcCompNfse[])tC;
+                ((nfsetipos.ConsultarNfseFaixaRespostaListaNfse)dest.Item).CompNfse = tC;
             }
             return dest;
         }
@@ -935,7 +932,7 @@ namespace plugins
                 }
                 dConfirmacao.DataHora = iConfirmacao.DataHora;
                 dRetCancelamento.NfseCancelamento[0].Confirmacao = dConfirmacao;
-                dest.Item = (nfsetipos.RetCancelamento)dRetCancelamento;
+                dest.Item = dRetCancelamento;
             }
             return dest;
         }
