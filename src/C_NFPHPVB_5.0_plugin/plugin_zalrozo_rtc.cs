@@ -134,17 +134,17 @@ namespace plugins
             s.Seek(0, SeekOrigin.Begin);
             byte[] buffer = new byte[s.Length];
             s.Read(buffer, 0, (int)s.Length);
-            String tmp = Encoding.UTF8.GetString(buffer);
-            Log.WriteLine("ENVIO convertido\r\n" + tmp);
+            String xmlEnvio = Encoding.UTF8.GetString(buffer);
+            Log.WriteLine("ENVIO convertido\r\n" + xmlEnvio);
 
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(tmp);
+            doc.LoadXml(xmlEnvio);
 
             String result = "";
             if (usaSOAP.Equals("sim"))
             {
-                tmp = tmp.Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "");
-                result = Transmite(url, certificado, "ConsultarNfsePorRps", tmp, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item);
+                xmlEnvio = xmlEnvio.Replace("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>", "");
+                result = Transmite(url, certificado, "ConsultarNfsePorRps", xmlEnvio, envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item);
                 Log.WriteLine("RESPOSTA\r\n" + result);
                 result = result.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"");
                 result = result.Replace("<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>", "");
@@ -158,7 +158,7 @@ namespace plugins
                 {
                     req.ClientCertificates.Add(certificado);
                 }
-                result = req.ConsultarNfsePorRps(CABECALHO2, tmp);
+                result = req.ConsultarNfsePorRps(CABECALHO2, xmlEnvio);
             }
             doc = new XmlDocument();
             doc.LoadXml(result);
@@ -1182,15 +1182,15 @@ namespace plugins
             Log.WriteLine("soap: " + "\n" + soap);
 
             //GRAVA TIMEOUT NO LOG
-            string _TimeOut = Funcoes.FunGenericas.BuscaComplementosConfigurador(cnpj, "Timeout").Trim();
-            int _Timeout = 0;
-            Int32.TryParse(_TimeOut, out _Timeout);
+            string timeoutComplemento = Funcoes.FunGenericas.BuscaComplementosConfigurador(cnpj, "Timeout").Trim();
+            int timeout = 0;
+            Int32.TryParse(timeoutComplemento, out timeout);
 
-            if (_Timeout > 100)
+            if (timeout > 100)
             {
-                int comptimeout = webRequest.Timeout;
-                webRequest.Timeout = _Timeout * 1000;
-                Log.WriteLine("Timeout alterado de " + comptimeout + " para: " + webRequest.Timeout);
+                int timeoutAnterior = webRequest.Timeout;
+                webRequest.Timeout = timeout * 1000;
+                Log.WriteLine("Timeout alterado de " + timeoutAnterior + " para: " + webRequest.Timeout);
             }
 
             UTF8Encoding encoding = new UTF8Encoding();
