@@ -104,12 +104,12 @@ namespace tests
         public void ExigibilidadeExportacaoUsaPaisDoComplemento()
         {
             Rps().Servico.ExigibilidadeISS = 4;
-            tcDadosServico lo = plugin.ConverteEnviarLoteRpsResposta(lote).LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico;
-            tcDadosServico gerar = plugin.ConverteGerarNfseEnvio(lote).Rps.InfDeclaracaoPrestacaoServico.Servico;
-            Assert.Equal("1058", lo.CodigoPais);
-            Assert.Equal("1058", gerar.CodigoPais);
-            Assert.False(lo.MunicipioIncidenciaSpecified);
-            Assert.False(gerar.MunicipioIncidenciaSpecified);
+            tcDadosServico servicoLote = plugin.ConverteEnviarLoteRpsResposta(lote).LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico;
+            tcDadosServico servicoGerar = plugin.ConverteGerarNfseEnvio(lote).Rps.InfDeclaracaoPrestacaoServico.Servico;
+            Assert.Equal("1058", servicoLote.CodigoPais);
+            Assert.Equal("1058", servicoGerar.CodigoPais);
+            Assert.False(servicoLote.MunicipioIncidenciaSpecified);
+            Assert.False(servicoGerar.MunicipioIncidenciaSpecified);
         }
 
         [Fact]
